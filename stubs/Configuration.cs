@@ -1,7 +1,6 @@
 /*
- * Stand-in for BepInEx's config files. A config is a text file: a [Section] line, then for each
- * entry its description on a "## " line and "Key = Value". It is read when opened and written when
- * an entry is bound and whenever a Value is set.
+ * Stand-in for BepInEx's config files: a [Section] line, then for each entry "## " and its
+ * description, then "Key = Value". Read when opened, written on each Bind and Value set.
  */
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 /*
- * Stand-in for UnityEngine, which no package registry serves; Unity and its renderer are not
- * rebuilt. A stand-in asset bundle is a text file whose first line is "UnityFS", followed by one
- * asset name a line; loading an asset gives an empty GameObject of that name.
+ * Stand-in for UnityEngine; Unity and its renderer are not rebuilt. A bundle is a text file: the
+ * line "UnityFS", then one asset name a line. Loading an asset gives an empty GameObject.
  */
 using System.IO;
 using System.Linq;
@@ -28,7 +27,7 @@ namespace UnityEngine
         public static AssetBundle LoadFromFile(string path) {
             string[] lines = File.Exists(path) ? File.ReadAllLines(path) : new string[0];
             if (lines.Length == 0 || lines[0] != "UnityFS") return null;
-            return new AssetBundle { name = Path.GetFileName(path), assets = lines.Skip(1).ToArray() };
+            return new AssetBundle { assets = lines.Skip(1).ToArray() };
         }
 
         // Returns null when the bundle doesn't list the asset.
