@@ -109,18 +109,18 @@ namespace LilacSkins
         /// </summary>
         private static void EnsureRackSuits(string dir) {
             try {
-                string moResuits = Path.Combine(dir, "moresuits");
+                string moreSuits = Path.Combine(dir, "moresuits");
                 foreach (string png in RackSuits) {
                     string src  = Path.Combine(dir, png);
-                    string dest = Path.Combine(moResuits, png);
+                    string dest = Path.Combine(moreSuits, png);
                     if (File.Exists(dest) || !File.Exists(src)) continue;
-                    Directory.CreateDirectory(moResuits);
+                    Directory.CreateDirectory(moreSuits);
                     File.Copy(src, dest);
-                    Log.LogInfo("Lilac Skins: put " + png + " into " + moResuits + " so More Suits adds it to the rack.");
+                    Log.LogInfo("Lilac Skins: put " + png + " into " + moreSuits + " so More Suits adds it to the rack.");
                 }
                 // This check covers both pictures, including ones skipped above because the mod
                 // folder lacked them.
-                if (!RackSuits.All(n => File.Exists(Path.Combine(moResuits, n))))
+                if (!RackSuits.All(n => File.Exists(Path.Combine(moreSuits, n))))
                     Log.LogWarning("Lilac Skins: the rack suit pictures (moresuits/" + RackSuits[0] + ", moresuits/" + RackSuits[1]
                         + ") are missing - the Lilac suits won't be on the rack. Reinstall the mod.");
             } catch (Exception e) {
